@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using System;
 using System.Collections.Generic;
 
@@ -179,7 +178,7 @@ namespace Hotel_Danger
 
             FadeScreen();
             if (Fade > 0)
-                spriteBatch.Draw(image_box, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, (byte)Fade));
+                spriteBatch.Draw(image_box, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, (int)Fade));
             spriteBatch.End();
 
             base.Draw(gameTime);
@@ -664,7 +663,7 @@ namespace Hotel_Danger
             //Lose
             if (Red_Fade > 0)
             {
-                spriteBatch.Draw(image_box, new Rectangle(0, 0, 1280, 720), new Color(255, 0, 0, (byte)MathHelper.Lerp(0, 200, Red_Fade / Red_Fade_Max)));
+                spriteBatch.Draw(image_box, new Rectangle(0, 0, 1280, 720), new Color(255, 0, 0, (int)MathHelper.Lerp(0, 200, Red_Fade / Red_Fade_Max)));
                 spriteBatch.DrawString(Font, "YOU LOSE", new Vector2(1280 / 2, 720 / 2), Color.White, 0, new Vector2(Font.MeasureString("YOU LOSE").X / 2, Font.MeasureString("0").Y / 2), 1, SpriteEffects.None, 0);
             }
 

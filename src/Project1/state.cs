@@ -1,0 +1,11 @@
+namespace Hotel_Danger
+{
+    public enum state
+    {
+        Load,
+        Title,
+        Intro,
+        Help,
+        Play
+    }
+}
