@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -33,6 +34,7 @@ namespace Project1.Tests
             thread.IsBackground = true;
             thread.Start();
             created.Wait();
+            VirtualPad.Plug();
         }
 
         //Runs an action on the game's thread, between frames, and waits for its result
@@ -48,10 +50,20 @@ namespace Project1.Tests
             return result.Task.Result;
         }
 
-        //Reads a field of Game1 on the calling thread: for use inside OnGame and WaitFor
+        //Reads, writes and calls Game1's own members on the calling thread: for use inside OnGame and WaitFor
         public T Read<T>(string name)
         {
             return (T)Field(name).GetValue(Game);
+        }
+
+        public void Write(string name, object value)
+        {
+            Field(name).SetValue(Game, value);
+        }
+
+        public void Invoke(string method)
+        {
+            typeof(Game1).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Game, null);
         }
 
         public T Get<T>(string name)
@@ -61,12 +73,7 @@ namespace Project1.Tests
 
         public void Set(string name, object value)
         {
-            OnGame(() => { Field(name).SetValue(Game, value); return true; });
-        }
-
-        public object Call(string name)
-        {
-            return OnGame(() => typeof(Game1).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Game, null));
+            OnGame(() => { Write(name, value); return true; });
         }
 
         //Waits until a condition, tested on the game's thread, holds
@@ -84,6 +91,50 @@ namespace Project1.Tests
         public void WaitForScreen(state screen)
         {
             WaitFor(() => Read<state>("State") == screen && Read<int>("Fade") == 0 && Read<int>("FadeTarget") == 0, screen.ToString());
+        }
+
+        //The title menu, with pad 1 claimed
+        public void ToMenu()
+        {
+            if (Get<state>("State") == state.Play)
+                VirtualPad.Press("Back");
+            WaitForScreen(state.Title);
+            if (Get<bool>("Press_Start"))
+                VirtualPad.Press("Start");
+            WaitFor(() => !Read<bool>("Press_Start"), "the menu");
+        }
+
+        //Play, then Ok on the intro: a new level
+        public void StartLevel()
+        {
+            ToMenu();
+            VirtualPad.Press("A");
+            WaitForScreen(state.Intro);
+            VirtualPad.Press("A");
+            WaitForScreen(state.Play);
+        }
+
+        //Moves the pointer to a window and presses A there
+        public void Select(Point window)
+        {
+            Vector2 pointer = Get<Vector2>("Pointer");
+            for (int X = (int)pointer.X; X != window.X; X = (X + 1) % 7)
+                VirtualPad.Press("DPadRight");
+            for (int Y = (int)pointer.Y; Y != window.Y; Y = (Y + 1) % 3)
+                VirtualPad.Press("DPadDown");
+            VirtualPad.Press("A");
+        }
+
+        //The windows that hold someone the test asks for: a person (1 to 20), a killer (99) or nobody (0)
+        public List<Point> Windows(Func<int, bool> who)
+        {
+            int[,] people = Get<int[,]>("Window_Person");
+            List<Point> windows = new List<Point>();
+            for (int X = 0; X < 7; X++)
+                for (int Y = 0; Y < 3; Y++)
+                    if (who(people[X, Y]))
+                        windows.Add(new Point(X, Y));
+            return windows;
         }
 
         static FieldInfo Field(string name)
