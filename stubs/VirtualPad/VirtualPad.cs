@@ -29,16 +29,11 @@ public static class VirtualPad
     static int Index = -1;
     static IntPtr Joystick;
 
-    //Waits until the game has started SDL's joysticks
-    public static void WaitForGame()
+    //Waits until the game has started SDL's joysticks, then plugs the pad in
+    public static void Plug()
     {
         while (SDL_WasInit(SDL_INIT_JOYSTICK) == 0)
             Thread.Sleep(50);
-    }
-
-    public static void Plug()
-    {
-        WaitForGame();
         Index = SDL_JoystickAttachVirtual(SDL_JOYSTICK_TYPE_GAMECONTROLLER, 6, 15, 0);
         Joystick = SDL_JoystickOpen(Index);
     }
