@@ -44,12 +44,17 @@ public static class VirtualPad
         Joystick = IntPtr.Zero;
     }
 
+    public static void Hold(string button, bool down)
+    {
+        SDL_JoystickSetVirtualButton(Joystick, Buttons[button], (byte)(down ? 1 : 0));
+    }
+
     //Holds the button down for a few frames, then lets it go and waits as long again
     public static void Press(string button)
     {
-        SDL_JoystickSetVirtualButton(Joystick, Buttons[button], 1);
+        Hold(button, true);
         Thread.Sleep(100);
-        SDL_JoystickSetVirtualButton(Joystick, Buttons[button], 0);
+        Hold(button, false);
         Thread.Sleep(100);
     }
 }

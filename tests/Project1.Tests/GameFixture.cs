@@ -17,6 +17,7 @@ namespace Project1.Tests
     {
         public Game1 Game;
         readonly ConcurrentQueue<Action> Actions = new ConcurrentQueue<Action>();
+        Runner Loop;
 
         public GameFixture()
         {
@@ -26,7 +27,8 @@ namespace Project1.Tests
                 using (Game1 game = new Game1())
                 {
                     Game = game;
-                    game.Components.Add(new Runner(game, Actions));
+                    Loop = new Runner(game, Actions);
+                    game.Components.Add(Loop);
                     created.Set();
                     game.Run();
                 }
@@ -48,6 +50,23 @@ namespace Project1.Tests
             });
             Assert.True(result.Task.Wait(TimeSpan.FromSeconds(10)), "the game stopped running frames");
             return result.Task.Result;
+        }
+
+        //Holds a button down until the game has drawn two frames with it, then as long up: each
+        //frame's input is read after the frame before it was drawn, however slowly the game runs
+        public void Press(string button)
+        {
+            VirtualPad.Hold(button, true);
+            WaitForFrames(2);
+            VirtualPad.Hold(button, false);
+            WaitForFrames(2);
+        }
+
+        void WaitForFrames(int frames)
+        {
+            int end = Loop.Frames + frames;
+            while (Loop.Frames < end)
+                Thread.Sleep(5);
         }
 
         //Reads, writes and calls Game1's own members on the calling thread: for use inside OnGame and WaitFor
@@ -97,10 +116,10 @@ namespace Project1.Tests
         public void ToMenu()
         {
             if (Get<state>("State") == state.Play)
-                VirtualPad.Press("Back");
+                Press("Back");
             WaitForScreen(state.Title);
             if (Get<bool>("Press_Start"))
-                VirtualPad.Press("Start");
+                Press("Start");
             WaitFor(() => !Read<bool>("Press_Start"), "the menu");
         }
 
@@ -108,9 +127,9 @@ namespace Project1.Tests
         public void StartLevel()
         {
             ToMenu();
-            VirtualPad.Press("A");
+            Press("A");
             WaitForScreen(state.Intro);
-            VirtualPad.Press("A");
+            Press("A");
             WaitForScreen(state.Play);
         }
 
@@ -119,10 +138,10 @@ namespace Project1.Tests
         {
             Vector2 pointer = Get<Vector2>("Pointer");
             for (int X = (int)pointer.X; X != window.X; X = (X + 1) % 7)
-                VirtualPad.Press("DPadRight");
+                Press("DPadRight");
             for (int Y = (int)pointer.Y; Y != window.Y; Y = (Y + 1) % 3)
-                VirtualPad.Press("DPadDown");
-            VirtualPad.Press("A");
+                Press("DPadDown");
+            Press("A");
         }
 
         //The windows that hold someone the test asks for: a person (1 to 20), a killer (99) or nobody (0)
@@ -142,9 +161,11 @@ namespace Project1.Tests
             return typeof(Game1).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
         }
 
-        class Runner : GameComponent
+        //Runs the queued actions after each Update, and counts the frames drawn
+        class Runner : DrawableGameComponent
         {
             readonly ConcurrentQueue<Action> Actions;
+            public volatile int Frames;
 
             public Runner(Game game, ConcurrentQueue<Action> actions) : base(game)
             {
@@ -155,6 +176,11 @@ namespace Project1.Tests
             {
                 while (Actions.TryDequeue(out Action action))
                     action();
+            }
+
+            public override void Draw(GameTime gameTime)
+            {
+                Frames++;
             }
         }
     }

@@ -36,11 +36,11 @@ namespace Project1.Tests
         {
             Game.ToMenu();
             Assert.Equal(0, Game.Get<int>("Primary_Pad"));
-            VirtualPad.Press("Back");
+            Game.Press("Back");
             Game.WaitFor(() => Game.Read<bool>("Press_Start"), "PRESS START");
             Thread.Sleep(300);
             Assert.Equal(state.Title, Game.Get<state>("State"));
-            VirtualPad.Press("Start");
+            Game.Press("Start");
             Game.WaitFor(() => !Game.Read<bool>("Press_Start"), "the menu");
         }
 
@@ -50,13 +50,13 @@ namespace Project1.Tests
             Game.ToMenu();
             Game.WaitFor(() => Game.Read<Cue>("Music").IsPlaying, "music");
             Cue playing = Game.Get<Cue>("Music");
-            VirtualPad.Press("LeftShoulder");
+            Game.Press("LeftShoulder");
             Assert.False(Game.Get<bool>("Music_Is_On"));
             Assert.False(playing.IsPlaying);
             Thread.Sleep(300);
             Assert.False(Game.Get<Cue>("Music").IsPlaying);
 
-            VirtualPad.Press("LeftShoulder");
+            Game.Press("LeftShoulder");
             Assert.True(Game.Get<bool>("Music_Is_On"));
             Game.WaitFor(() => Game.Read<Cue>("Music").IsPlaying, "music again");
             string track = Game.Get<Cue>("Music").Name;
@@ -67,9 +67,9 @@ namespace Project1.Tests
         public void Job4_HowToPlayOpensAndBackReturns()
         {
             Game.ToMenu();
-            VirtualPad.Press("X");
+            Game.Press("X");
             Game.WaitForScreen(state.Help);
-            VirtualPad.Press("Back");
+            Game.Press("Back");
             Game.WaitForScreen(state.Title);
             Assert.False(Game.Get<bool>("Press_Start"));
         }
@@ -85,7 +85,7 @@ namespace Project1.Tests
             List<int> persons = people.Cast<int>().Where(who => who != 99).ToList();
             Assert.Equal(19, persons.Distinct().Count());
             Assert.All(persons, who => Assert.InRange(who, 1, 20));
-            VirtualPad.Press("Back");
+            Game.Press("Back");
             Game.WaitForScreen(state.Title);
         }
 
@@ -93,8 +93,8 @@ namespace Project1.Tests
         public void Job6_SearchingTheWindowsSavesAndKills()
         {
             Game.StartLevel();
-            VirtualPad.Press("DPadLeft");
-            VirtualPad.Press("DPadUp");
+            Game.Press("DPadLeft");
+            Game.Press("DPadUp");
             Assert.Equal(new Vector2(6, 2), Game.Get<Vector2>("Pointer"));
 
             //Two people: both saved
@@ -108,7 +108,7 @@ namespace Project1.Tests
 
             //A closes the windows and every killer moves one window
             List<Point> killers = Game.Windows(who => who == 99);
-            VirtualPad.Press("A");
+            Game.Press("A");
             Game.WaitFor(() => Game.Read<float>("Window_Offset") == 0, "the windows to close");
             List<Point> moved = Game.Windows(who => who == 99);
             Assert.Equal(2, moved.Count);
@@ -126,7 +126,7 @@ namespace Project1.Tests
             Assert.Equal(new List<int> { victim - 1 }, Game.Get<List<int>>("Killed"));
             Assert.Equal(0, Game.Get<int[,]>("Window_Person")[person.X, person.Y]);
             Assert.Contains(Game.Get<MovingSprite[]>("Big"), big => big.Dead && big.Colour == Color.Red);
-            VirtualPad.Press("Back");
+            Game.Press("Back");
             Game.WaitForScreen(state.Title);
         }
 
@@ -144,7 +144,7 @@ namespace Project1.Tests
             Game.Select(Game.Windows(who => who > 0 && who < 99)[0]);
             Game.Select(Game.Windows(who => who == 99)[0]);
             Game.WaitFor(() => Game.Read<bool>("Lose"), "YOU LOSE");
-            VirtualPad.Press("A");
+            Game.Press("A");
             Game.WaitForScreen(state.Title);
             Assert.Equal(0, Game.Get<int>("Level"));
         }
@@ -156,17 +156,17 @@ namespace Project1.Tests
             Game.Set("Level", 3);
             WinLevel();
             Assert.Equal(4, Game.Get<int>("Level"));
-            VirtualPad.Press("A");
+            Game.Press("A");
             Assert.Equal(0, Game.Get<int>("Total_Selected"));
 
-            VirtualPad.Press("B");
+            Game.Press("B");
             Game.WaitFor(() => Game.Read<error>("Error").Title == "MESSAGE FOR PLAYER 1" && !Game.Read<error>("Error").Show, "the message");
             Assert.StartsWith("A signed in gamer profile is required", Game.Get<error>("Error").Text);
 
-            VirtualPad.Press("Back");
+            Game.Press("Back");
             Game.WaitForScreen(state.Title);
             Game.OnGame(() => Game.Read<error>("Error").Text = null);
-            VirtualPad.Press("B");
+            Game.Press("B");
             Game.WaitFor(() => Game.Read<error>("Error").Text != null, "the message on the title");
             Assert.StartsWith("A signed in gamer profile is required", Game.Get<error>("Error").Text);
         }
@@ -185,7 +185,7 @@ namespace Project1.Tests
                 VirtualPad.Plug();
             }
             Game.WaitFor(() => GamePad.GetState(PlayerIndex.One).IsConnected, "the pad");
-            VirtualPad.Press("Back");
+            Game.Press("Back");
             Game.WaitForScreen(state.Title);
         }
 
@@ -198,7 +198,7 @@ namespace Project1.Tests
             Game.Select(people[0]);
             Game.Select(people[1]);
             Game.WaitFor(() => Game.Read<bool>("Win"), "NICE WORK!");
-            VirtualPad.Press("A");
+            Game.Press("A");
             Game.WaitForScreen(state.Play);
             Assert.False(Game.Get<bool>("Win"));
         }
