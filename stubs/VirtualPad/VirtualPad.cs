@@ -74,14 +74,14 @@ public class StartupHook
         string line;
         while ((line = Console.In.ReadLine()) != null)
         {
-            string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 1 && VirtualPad.Buttons.ContainsKey(words[0]))
                 VirtualPad.Press(words[0]);
             else if (words.Length == 2 && words[0] == "wait" && int.TryParse(words[1], out int milliseconds))
                 Thread.Sleep(milliseconds);
-            else if (line.Trim() == "unplug")
+            else if (words.Length == 1 && words[0] == "unplug")
                 VirtualPad.Unplug();
-            else if (line.Trim() == "plug")
+            else if (words.Length == 1 && words[0] == "plug")
                 VirtualPad.Plug();
             else
                 Console.Error.WriteLine("VirtualPad takes: " + string.Join(", ", VirtualPad.Buttons.Keys) + ", wait N, unplug, plug");
