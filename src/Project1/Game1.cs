@@ -1064,7 +1064,7 @@ namespace Hotel_Danger
                     Error.Result = Guide.BeginShowMessageBox(Error.Player, Error.Title, Error.Text, Error.Buttons, 0, MessageBoxIcon.Alert, null, null);
                     Error.Requested = false;
                 }
-                if (Error.Result.IsCompleted)
+                if (!Error.Requested && Error.Result.IsCompleted)
                 {
                     Guide.EndShowMessageBox(Error.Result);
                     Error.Show = false;

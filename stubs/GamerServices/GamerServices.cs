@@ -25,11 +25,8 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public static class Guide
     {
-        //Never shown: the message box completes at once
-        public static bool IsVisible
-        {
-            get { return false; }
-        }
+        //Never shown but when a test's own call opens it: the message box completes at once
+        public static bool IsVisible { get; set; }
 
         //Unpaid; only a test's own call may set it otherwise
         public static bool IsTrialMode { get; set; } = true;

@@ -62,7 +62,8 @@ namespace Project1.Tests
             WaitForFrames(2);
         }
 
-        void WaitForFrames(int frames)
+        //Waits until the game has drawn this many more frames
+        public void WaitForFrames(int frames)
         {
             int end = Loop.Frames + frames;
             while (Loop.Frames < end)

@@ -4,6 +4,7 @@ using System.Threading;
 using Hotel_Danger;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -179,9 +180,14 @@ namespace Project1.Tests
             try
             {
                 Game.WaitFor(() => Game.Read<error>("Error").Title == "CONTROLLER 1 DISCONNECTED", "the message");
+                //The guide opens as the message is asked for again: the message waits for the guide to close
+                Game.OnGame(() => Guide.IsVisible = true);
+                Game.WaitForFrames(2);
+                Assert.True(Game.Get<error>("Error").Show);
             }
             finally
             {
+                Guide.IsVisible = false;
                 VirtualPad.Plug();
             }
             Game.WaitFor(() => GamePad.GetState(PlayerIndex.One).IsConnected, "the pad");
