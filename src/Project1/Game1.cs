@@ -211,8 +211,8 @@ namespace Hotel_Danger
                 image_big_b = Content.Load<Texture2D>("big_b");
                 image_detective = Content.Load<Texture2D>("detective");
 
-                for (int People = 0; People < image_people.Length; People++)
-                    image_people[People] = Content.Load<Texture2D>("card" + (People + 1).ToString());
+                for (int Person = 0; Person < image_people.Length; Person++)
+                    image_people[Person] = Content.Load<Texture2D>("card" + (Person + 1).ToString());
 
                 Init_Game();
                 FadeTo(state.Title);
@@ -244,15 +244,15 @@ namespace Hotel_Danger
             People = 21 - Killers;
 
             //Randomly choose people
-            List<int> A = new List<int> { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20 };
-            List<int> B = new List<int>();
+            List<int> Unchosen = new List<int> { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20 };
+            List<int> Chosen = new List<int>();
             int Index;
             int Person;
             for (Person = 0; Person < People; Person++)
             {
-                Index = MyMath.GetRandomInteger(0, A.Count - 1);
-                B.Add(A[Index]);
-                A.RemoveAt(Index);
+                Index = MyMath.GetRandomInteger(0, Unchosen.Count - 1);
+                Chosen.Add(Unchosen[Index]);
+                Unchosen.RemoveAt(Index);
             }
 
             //Create locations
@@ -262,10 +262,10 @@ namespace Hotel_Danger
                     Where.Add(new Vector2(X, Y));
 
             //Randomly place people
-            for (Person = 0; Person < B.Count; Person++)
+            for (Person = 0; Person < Chosen.Count; Person++)
             {
                 Index = MyMath.GetRandomInteger(0, Where.Count - 1);
-                Window_Person[(int)Where[Index].X, (int)Where[Index].Y] = B[Person];
+                Window_Person[(int)Where[Index].X, (int)Where[Index].Y] = Chosen[Person];
                 Where.RemoveAt(Index);
             }
 
@@ -898,8 +898,8 @@ namespace Hotel_Danger
 
         private void Killer_Move()
         {
-            int Killer;
-            Vector2 Temp;
+            int Direction;
+            Vector2 Target;
 
             //Reset what killers have moved this round
             bool[,] Moved = new bool[7, 3];
@@ -912,34 +912,33 @@ namespace Hotel_Danger
                     if (Window_Person[X, Y] == 99 && !Moved[X, Y])
                     {
                         //Pick a random direction
-                        Temp = new Vector2(X, Y);
-                        Killer = MyMath.GetRandomInteger(0, 3);
-                        if (Killer == 0)
+                        Target = new Vector2(X, Y);
+                        Direction = MyMath.GetRandomInteger(0, 3);
+                        if (Direction == 0)
                         {
-                            Temp.Y -= 1;
-                            if (Temp.Y < 0) Temp.Y = 2;
+                            Target.Y -= 1;
+                            if (Target.Y < 0) Target.Y = 2;
                         }
-                        else if (Killer == 1)
+                        else if (Direction == 1)
                         {
-                            Temp.Y += 1;
-                            if (Temp.Y > 2) Temp.Y = 0;
+                            Target.Y += 1;
+                            if (Target.Y > 2) Target.Y = 0;
                         }
-                        else if (Killer == 2)
+                        else if (Direction == 2)
                         {
-                            Temp.X -= 1;
-                            if (Temp.X < 0) Temp.X = 6;
+                            Target.X -= 1;
+                            if (Target.X < 0) Target.X = 6;
                         }
                         else
                         {
-                            Temp.X += 1;
-                            if (Temp.X > 6) Temp.X = 0;
+                            Target.X += 1;
+                            if (Target.X > 6) Target.X = 0;
                         }
-                        Killer = Window_Person[(int)Temp.X, (int)Temp.Y];
 
                         //Swap copy
-                        Window_Person[X, Y] = Killer;
-                        Window_Person[(int)Temp.X, (int)Temp.Y] = 99;
-                        Moved[(int)Temp.X, (int)Temp.Y] = true;
+                        Window_Person[X, Y] = Window_Person[(int)Target.X, (int)Target.Y];
+                        Window_Person[(int)Target.X, (int)Target.Y] = 99;
+                        Moved[(int)Target.X, (int)Target.Y] = true;
                     }
                 }
             }
@@ -1013,7 +1012,7 @@ namespace Hotel_Danger
         private void Create_Playlist()
         {
             int Track;
-            int Plays;
+            int Index;
             List<string> TrackList = new List<string>();
             
             //Create list of songs
@@ -1024,9 +1023,9 @@ namespace Hotel_Danger
             Playlist = new List<string>();
             for (Track = 0; Track < Tracks.Length; Track++)
             {
-                Plays = MyMath.GetRandomInteger(0, TrackList.Count - 1);
-                Playlist.Add(TrackList[Plays]);
-                TrackList.RemoveAt(Plays);
+                Index = MyMath.GetRandomInteger(0, TrackList.Count - 1);
+                Playlist.Add(TrackList[Index]);
+                TrackList.RemoveAt(Index);
             }
 
             //Reset to first song
