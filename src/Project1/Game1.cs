@@ -178,7 +178,7 @@ namespace Hotel_Danger
 
             FadeScreen();
             if (Fade > 0)
-                spriteBatch.Draw(image_box, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, (int)Fade));
+                spriteBatch.Draw(image_box, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0, Fade));
             spriteBatch.End();
 
             base.Draw(gameTime);
