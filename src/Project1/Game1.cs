@@ -1060,7 +1060,7 @@ namespace Hotel_Danger
             {
                 if (!Guide.IsVisible && Error.Requested)
                 {
-                    Error.Result = Guide.BeginShowMessageBox(Error.Player, Error.Title, Error.Text, Error.Buttons, 0, MessageBoxIcon.Alert, null, null);
+                    Error.Result = Guide.BeginShowMessageBox(Error.Player, Error.Title, Error.Text, Error.Buttons, 0, Error.Alert, null, null);
                     Error.Requested = false;
                 }
                 if (!Error.Requested && Error.Result.IsCompleted)
