@@ -23,7 +23,7 @@ namespace Project1.Tests
         }
 
         [Fact]
-        public void Job1_StartShowsTheTitleWithContentAndMusic()
+        public void StartShowsTheTitleWithContentAndMusic()
         {
             Game.WaitForScreen(state.Title);
             Assert.NotNull(Game.Get<SpriteFont>("Font"));
@@ -33,7 +33,7 @@ namespace Project1.Tests
         }
 
         [Fact]
-        public void Job2_StartClaimsThePadAndBackReturnsToPressStart()
+        public void StartClaimsThePadAndBackReturnsToPressStart()
         {
             Game.ToMenu();
             Assert.Equal(0, Game.Get<int>("Primary_Pad"));
@@ -46,7 +46,7 @@ namespace Project1.Tests
         }
 
         [Fact]
-        public void Job3_LeftShoulderTurnsTheMusicOffAndOn()
+        public void LeftShoulderTurnsTheMusicOffAndOn()
         {
             Game.ToMenu();
             Game.WaitFor(() => Game.Read<Cue>("Music").IsPlaying, "music");
@@ -65,7 +65,7 @@ namespace Project1.Tests
         }
 
         [Fact]
-        public void Job4_HowToPlayOpensAndBackReturns()
+        public void HowToPlayOpensAndBackReturns()
         {
             Game.ToMenu();
             Game.Press("X");
@@ -76,7 +76,7 @@ namespace Project1.Tests
         }
 
         [Fact]
-        public void Job5_PlayStartsLevelOneWithPeopleAndKillersInEveryWindow()
+        public void PlayStartsLevelOneWithPeopleAndKillersInEveryWindow()
         {
             Game.StartLevel();
             Assert.Equal(1, Game.Get<int>("Level"));
@@ -91,7 +91,7 @@ namespace Project1.Tests
         }
 
         [Fact]
-        public void Job6_SearchingTheWindowsSavesAndKills()
+        public void SearchingTheWindowsSavesAndKills()
         {
             Game.StartLevel();
             Game.Press("DPadLeft");
@@ -132,7 +132,7 @@ namespace Project1.Tests
         }
 
         [Fact]
-        public void Job7_TenSavedWinsAndTooManyDeadLoses()
+        public void TenSavedWinsAndTooManyDeadLoses()
         {
             Game.StartLevel();
             WinLevel();
@@ -151,7 +151,7 @@ namespace Project1.Tests
         }
 
         [Fact]
-        public void Job8_TrialStopsAfterLevelThreeAndBAsksForAProfile()
+        public void TrialStopsAfterLevelThreeAndBAsksForAProfile()
         {
             Game.StartLevel();
             Game.Set("Level", 3);
@@ -173,7 +173,7 @@ namespace Project1.Tests
         }
 
         [Fact]
-        public void Job9_UnpluggingThePadInPlayShowsItsDisconnection()
+        public void UnpluggingThePadInPlayShowsItsDisconnection()
         {
             Game.StartLevel();
             VirtualPad.Unplug();
